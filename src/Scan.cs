@@ -432,7 +432,7 @@ namespace DuplicateDownloadGallery
             passed_object += directory.FullName;
             search.Start(passed_object);
             stage_setable.Text = "1 / 3";
-            while (running)
+            do
             {
                 Thread.Sleep(300);
                 lock (locker)
@@ -444,14 +444,14 @@ namespace DuplicateDownloadGallery
                         File_name_setable.Text = FILEZ_ALL[FILEZ_ALL.Count - 1].filename;
                     }
                 }
-            }
+            } while (running);
             File_name_setable.Text = "";
             running = true;
             search = new Thread(new ThreadStart(md5er));
             search.Name = "MD5 calculating";
             search.Start();
             stage_setable.Text = "2 / 3";
-            while (running)
+            do
             {
                 Thread.Sleep(300);
                 lock (locker)
@@ -460,18 +460,19 @@ namespace DuplicateDownloadGallery
                     progressBar1.Minimum = 0;
                     progressBar1.Maximum = FILEZ_ALL.Count * 2;
                     progressBar1.Value = working_file_number;
+                    set_time_left(start_time);
                     progressBar1.Refresh();
 
                     time_elapsed_setable.Text = (DateTime.Now - start_time).Hours + ":" + (DateTime.Now - start_time).Minutes + ":" + (DateTime.Now - start_time).Seconds;
                     File_name_setable.Text = working_file_name;
                 }
-            }
+            } while (running);
             running = true;
             search = new Thread(new ThreadStart(compare_all_tables));
             search.Name = "Compare";
             search.Start();
             stage_setable.Text = "3 / 3";
-            while (running)
+            do
             {
                 Thread.Sleep(300);
                 lock (locker)
@@ -480,6 +481,7 @@ namespace DuplicateDownloadGallery
                     progressBar1.Minimum = 0;
                     progressBar1.Maximum = FILEZ_ALL.Count * 2;
                     progressBar1.Value = working_file_number + FILEZ_ALL.Count;
+                    set_time_left(start_time);
                     progressBar1.Refresh();
 
                     dups_setable.Text = (2 * matches).ToString();
@@ -487,9 +489,17 @@ namespace DuplicateDownloadGallery
                     time_elapsed_setable.Text = (DateTime.Now - start_time).Hours + ":" + (DateTime.Now - start_time).Minutes + ":" + (DateTime.Now - start_time).Seconds;
                     File_name_setable.Text = working_file_name;
                 }
-            }
+            } while (running);
             scan_button.Enabled = true;
             Cancel_button.Text = "Close";
+        }
+        void set_time_left(DateTime start_time)
+        {
+            if (progressBar1.Value > 0)
+            {
+                TimeSpan time_left = TimeSpan.FromTicks((DateTime.Now - start_time).Ticks * (progressBar1.Maximum - progressBar1.Value) / progressBar1.Value);
+                time_left_setable.Text = time_left.Hours + ":" + time_left.Minutes + ":" + time_left.Seconds;
+            }
         }
 
 
