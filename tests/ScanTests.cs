@@ -45,7 +45,7 @@ namespace DuplicateDownloadGallery.Tests
             ((System.Windows.Forms.Button)scan.Controls[button_name]).PerformClick();
         }
 
-        // Presses Folder and answers the folder dialog with OK on path, or with Cancel when path is null.
+        // Presses Folder and answers the folder dialog with OK on path (set as its selection), or with Cancel when path is null.
         private void choose_folder(string path)
         {
             System.Windows.Forms.FolderBrowserDialog dialog = (System.Windows.Forms.FolderBrowserDialog)typeof(Scan)
