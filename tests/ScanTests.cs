@@ -134,11 +134,11 @@ namespace DuplicateDownloadGallery.Tests
             List<File_storage> files = scan.File_info();
             string[] names = files.Select(file => file.filename).ToArray();
             Assert.Equal(Directory.GetFiles(folder, "*", SearchOption.AllDirectories).OrderBy(name => name), names.OrderBy(name => name));
+            string[] contents = names.Select(File.ReadAllText).ToArray();
             for (int i = 0; i < files.Count; i++)
             {
-                string content = File.ReadAllText(names[i]);
-                Assert.Equal(content == "abc" ? abc_md5 : empty_md5, files[i].md5);
-                IEnumerable<int> same = Enumerable.Range(0, files.Count).Where(j => j != i && File.ReadAllText(names[j]) == content);
+                Assert.Equal(contents[i] == "abc" ? abc_md5 : empty_md5, files[i].md5);
+                IEnumerable<int> same = Enumerable.Range(0, files.Count).Where(j => j != i && contents[j] == contents[i]);
                 Assert.Equal("|" + string.Concat(same.Select(j => j + "|")), files[i].matches);
             }
         }
