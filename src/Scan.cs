@@ -391,7 +391,15 @@ namespace DuplicateDownloadGallery
 
             if (passed_file.Exists)
             {
-                FileStream fs = new FileStream(passed_file.FullName, FileMode.Open, FileAccess.Read);
+                FileStream fs;
+                try
+                {
+                    fs = new FileStream(passed_file.FullName, FileMode.Open, FileAccess.Read);
+                }
+                catch (Exception e)
+                {
+                    return "ERROR: " + e.Message;
+                }
                 System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
                 byte[] bytes = md5.ComputeHash(fs);
                 fs.Close();
@@ -411,10 +419,12 @@ namespace DuplicateDownloadGallery
         private void scan_button_Click(object sender, EventArgs e)
         {
             matches = 0;
+            working_file_number = 0;
             FILEZ_ALL = null;
             FILEZ_ALL = new List<File_storage>();
             running = true;
             scan_button.Enabled = false;
+            button1.Enabled = false;
             DateTime start_time = DateTime.Now;
 
             Thread search = new Thread(new ParameterizedThreadStart(searcher_helper));
@@ -435,6 +445,7 @@ namespace DuplicateDownloadGallery
             do
             {
                 Thread.Sleep(300);
+                System.Windows.Forms.Application.DoEvents();
                 lock (locker)
                 {
                     file_of_setable.Text = working_file_number + " of " + FILEZ_ALL.Count;
@@ -444,7 +455,7 @@ namespace DuplicateDownloadGallery
                         File_name_setable.Text = FILEZ_ALL[FILEZ_ALL.Count - 1].filename;
                     }
                 }
-            } while (running);
+            } while (running && allow_run);
             File_name_setable.Text = "";
             running = true;
             search = new Thread(new ThreadStart(md5er));
@@ -454,6 +465,7 @@ namespace DuplicateDownloadGallery
             do
             {
                 Thread.Sleep(300);
+                System.Windows.Forms.Application.DoEvents();
                 lock (locker)
                 {
                     file_of_setable.Text = working_file_number + " of " + FILEZ_ALL.Count;
@@ -466,7 +478,7 @@ namespace DuplicateDownloadGallery
                     time_elapsed_setable.Text = (DateTime.Now - start_time).Hours + ":" + (DateTime.Now - start_time).Minutes + ":" + (DateTime.Now - start_time).Seconds;
                     File_name_setable.Text = working_file_name;
                 }
-            } while (running);
+            } while (running && allow_run);
             running = true;
             search = new Thread(new ThreadStart(compare_all_tables));
             search.Name = "Compare";
@@ -475,6 +487,7 @@ namespace DuplicateDownloadGallery
             do
             {
                 Thread.Sleep(300);
+                System.Windows.Forms.Application.DoEvents();
                 lock (locker)
                 {
                     file_of_setable.Text = working_file_number + " of " + FILEZ_ALL.Count;
@@ -484,13 +497,14 @@ namespace DuplicateDownloadGallery
                     set_time_left(start_time);
                     progressBar1.Refresh();
 
-                    dups_setable.Text = (2 * matches).ToString();
+                    dups_setable.Text = matches.ToString();
 
                     time_elapsed_setable.Text = (DateTime.Now - start_time).Hours + ":" + (DateTime.Now - start_time).Minutes + ":" + (DateTime.Now - start_time).Seconds;
                     File_name_setable.Text = working_file_name;
                 }
-            } while (running);
+            } while (running && allow_run);
             scan_button.Enabled = true;
+            button1.Enabled = true;
             Cancel_button.Text = "Close";
         }
         void set_time_left(DateTime start_time)
@@ -527,6 +541,7 @@ namespace DuplicateDownloadGallery
                     }
                     else
                     {
+                        running = false;
                         return;
                     }
                 }
@@ -557,7 +572,18 @@ namespace DuplicateDownloadGallery
 
                 }
                 File_storage fs;
-                FileInfo[] passed_directory_files = passed_directory.GetFiles();
+                FileInfo[] passed_directory_files = new FileInfo[0];
+                try
+                {
+                    passed_directory_files = passed_directory.GetFiles();
+                }
+                catch
+                {
+                    lock (locker)
+                    {
+                        Error_reading++;
+                    }
+                }
 
                 foreach (FileInfo passed_directory_file in passed_directory_files)
                 {
@@ -669,6 +695,10 @@ namespace DuplicateDownloadGallery
             {
                 lock (locker)
                 {
+                    if (!allow_run)
+                    {
+                        return;
+                    }
                     working_file_name = FILEZ_ALL[a].filename;
                     working_file_number = a;
                     for (int b = 0; b < file_count; b++)
@@ -688,7 +718,6 @@ namespace DuplicateDownloadGallery
                                         if (file_a_info.Length == file_b_info.Length)
                                         {
                                             FILEZ_ALL[a].matches = FILEZ_ALL[a].matches + b + "|";
-                                            matches++;
                                         }
                                         file_a_info = null;
                                         file_b_info = null;
@@ -702,6 +731,10 @@ namespace DuplicateDownloadGallery
                                 FILEZ_ALL[a].matches = FILEZ_ALL[a].matches + b + "|";
                             }
                         }
+                    }
+                    if (FILEZ_ALL[a].matches != "|")
+                    {
+                        matches++;
                     }
                     working_file_name = "";
                     working_file_number = a + 1;

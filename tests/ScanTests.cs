@@ -54,17 +54,28 @@ namespace DuplicateDownloadGallery.Tests
             {
                 dialog.SelectedPath = path;
             }
+            using (after(200, () =>
+            {
+                System.Windows.Forms.Form folder_dialog = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Last();
+                folder_dialog.Controls.OfType<System.Windows.Forms.Button>().Single(button => button.Text == (path == null ? "Cancel" : "OK")).PerformClick();
+            }))
+            {
+                press("button1");
+            }
+        }
+
+        // Starts a timer that runs action once, after interval ms, when the dialog's code next handles its messages.
+        private System.Windows.Forms.Timer after(int interval, Action action)
+        {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-            timer.Interval = 200;
+            timer.Interval = interval;
             timer.Tick += (sender, e) =>
             {
                 timer.Stop();
-                System.Windows.Forms.Form folder_dialog = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Last();
-                folder_dialog.Controls.OfType<System.Windows.Forms.Button>().Single(button => button.Text == (path == null ? "Cancel" : "OK")).PerformClick();
+                action();
             };
             timer.Start();
-            press("button1");
-            timer.Dispose();
+            return timer;
         }
 
         private void scan_folder(bool subfolders)
@@ -72,7 +83,17 @@ namespace DuplicateDownloadGallery.Tests
             scan.Show();
             choose_folder(folder);
             ((System.Windows.Forms.CheckBox)scan.Controls["subfolders_checkable"]).Checked = subfolders;
-            press("scan_button");
+            press_scan();
+        }
+
+        // Presses Scan; a scan that has not ended after 10 s is cancelled, which closes the dialog and fails the test.
+        private void press_scan()
+        {
+            using (after(10000, () => press("Cancel_button")))
+            {
+                press("scan_button");
+            }
+            Assert.True(scan.Visible);
         }
 
         [Fact]
@@ -118,13 +139,28 @@ namespace DuplicateDownloadGallery.Tests
             scan_folder(true);
             Assert.Equal("5 of 5", text("file_of_setable"));
             Assert.Equal("3 / 3", text("stage_setable"));
-            Assert.Equal("8", text("dups_setable"));
+            Assert.Equal("5", text("dups_setable"));
             Assert.Equal(10, progress.Maximum);
             Assert.Equal(10, progress.Value);
             Assert.Matches(@"^\d+:\d+:\d+$", text("time_elapsed_setable"));
             Assert.Equal("0:0:0", text("time_left_setable"));
             Assert.True(scan.Controls["scan_button"].Enabled);
             Assert.Equal("Close", text("Cancel_button"));
+
+            // Files that can't be read are no duplicates of each other, and the scan goes on past them.
+            using (new FileStream(Path.Combine(folder, "a.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+            using (new FileStream(Path.Combine(folder, "b.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                scan_folder(false);
+            }
+            Assert.Equal("3 of 3", text("file_of_setable"));
+            Assert.Equal("0", text("dups_setable"));
+
+            // A folder that is gone by the time Scan is pressed gives an empty scan.
+            choose_folder(Path.Combine(folder, "sub"));
+            Directory.Delete(Path.Combine(folder, "sub"), true);
+            press_scan();
+            Assert.Equal("0 of 0", text("file_of_setable"));
         }
 
         [Fact]
@@ -144,11 +180,29 @@ namespace DuplicateDownloadGallery.Tests
         }
 
         [Fact]
-        public void Cancel_closes_the_dialog()
+        public void Cancel_closes_the_dialog_also_during_a_scan()
         {
+            using (Scan idle = new Scan())
+            {
+                idle.Show();
+                ((System.Windows.Forms.Button)idle.Controls["Cancel_button"]).PerformClick();
+                Assert.False(idle.Visible);
+            }
+
+            bool pressed_during_scan = false;
             scan.Show();
-            press("Cancel_button");
+            choose_folder(folder);
+            using (after(100, () =>
+            {
+                pressed_during_scan = !scan.Controls["scan_button"].Enabled;
+                press("Cancel_button");
+            }))
+            {
+                press("scan_button");
+            }
+            Assert.True(pressed_during_scan);
             Assert.False(scan.Visible);
+            Assert.All(scan.File_info(), file => Assert.Equal("|", file.matches));
         }
     }
 }
