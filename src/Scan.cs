@@ -54,8 +54,6 @@ namespace DuplicateDownloadGallery
         private System.Windows.Forms.Label label7;
         private System.Windows.Forms.Label dups_setable;
 
-        #region Windows Form Designer generated code
-
         /// <summary>
         /// Clean up any resources being used.
         /// </summary>
@@ -318,12 +316,9 @@ namespace DuplicateDownloadGallery
 
         #endregion
 
-        #endregion
-
         private void button1_Click(object sender, EventArgs e)
         {
-            DialogResult s = folderBrowserDialog1.ShowDialog();
-            if (s.ToString() == "Cancel")
+            if (folderBrowserDialog1.ShowDialog() == DialogResult.Cancel)
             {
                 folderBrowserDialog1.Dispose();
                 return;
