@@ -534,11 +534,6 @@ namespace DuplicateDownloadGallery
                     {
                         searcher(directory, go_deeper);
                     }
-                    else
-                    {
-                        running = false;
-                        return;
-                    }
                 }
                 catch
                 {
